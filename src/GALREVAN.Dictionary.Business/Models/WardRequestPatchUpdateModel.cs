@@ -1,0 +1,6 @@
+namespace GALREVAN.Dictionary.Models;
+
+public class WardRequestPatchUpdateModel : DistrictRequestPatchUpdateModel
+{
+    public int? DistrictId { get; set; }
+}
