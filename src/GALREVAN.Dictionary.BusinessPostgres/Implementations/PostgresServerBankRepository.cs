@@ -142,6 +142,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
             await _dataContext.SaveChangesAsync();
             InvalidCache(bank.Code);
+            InvalidCache(code);
             return bank;
         }
 
