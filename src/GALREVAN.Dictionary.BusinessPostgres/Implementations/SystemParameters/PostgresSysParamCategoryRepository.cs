@@ -186,7 +186,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations.SystemParameters
 
         public virtual async Task<bool> IsKeyAvailable(Guid applicationId, string key, Guid? catId)
         {
-            var category = await _dataContext.SysParamCategories.FirstOrDefaultAsync(w => w.ApplicationId == applicationId && w.Key == key && w.IsDeleted == false);
+            var category = await _dataContext.SysParamCategories.AsNoTracking().FirstOrDefaultAsync(w => w.ApplicationId == applicationId && w.Key == key && w.IsDeleted == false);
 
             if (category == null) return true;
 
