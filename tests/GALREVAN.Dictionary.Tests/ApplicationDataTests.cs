@@ -24,9 +24,6 @@ public class ApplicationDataTests
     private static async Task<string[]> Categories(SysParamCategoryQueryModel query) =>
         (await Call((ISysParamCategoryRepository r) => r.GetAllAsync(Application, query))).Content.Select(x => x.Key).ToArray();
 
-    private static async Task AssertRefused(string message, Func<Task> call) =>
-        Assert.Equal(message, (await Assert.ThrowsAsync<ArgumentException>(call)).Message);
-
     [Fact]
     public async Task Customs_branches_are_saved_filtered_listed_by_parent_updated_keeping_null_fields_and_deleted()
     {

@@ -43,8 +43,7 @@ public class GeographyTests
         Assert.Equal(new[] { "vi", "en" }, vietnam.LanguageList);
         Assert.Equal(new[] { "VND", "USD" }, vietnam.CurrencyCodes);
 
-        var error = await Assert.ThrowsAsync<ArgumentException>(() => Call((ICountryRepository r) => r.SaveAsync(new Country { CountryCode = " " })));
-        Assert.Equal("CountryCodeMissing", error.Message);
+        await AssertRefused("CountryCodeMissing", () => Call((ICountryRepository r) => r.SaveAsync(new Country { CountryCode = " " })));
 
         await Call((ICountryRepository r) => r.DeleteAsync("VN"));
         Assert.Null(await Call((ICountryRepository r) => r.FindAsync("VN")));

@@ -25,4 +25,7 @@ public static class Host
         using var scope = Services.CreateScope();
         return await call(scope.ServiceProvider.GetRequiredService<TRepository>());
     }
+
+    public static async Task AssertRefused(string message, Func<Task> call) =>
+        Assert.Equal(message, (await Assert.ThrowsAsync<ArgumentException>(call)).Message);
 }

@@ -31,9 +31,6 @@ public class ReferenceDataTests
     private static async Task<string[]> Timezones(TimezoneQueryModel query) =>
         (await Call((ITimezoneRepository r) => r.GetAllAsync(query))).Content.Select(x => x.Code).ToArray();
 
-    private static async Task AssertCodeMissing(Func<Task> save) =>
-        Assert.Equal("CodeMissing", (await Assert.ThrowsAsync<ArgumentException>(save)).Message);
-
     [Fact]
     public async Task Languages_are_saved_read_searched_updated_and_deleted()
     {
@@ -46,7 +43,7 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "en", "vi" }, await Languages(new LanguageQueryModel()));
         Assert.Equal(new[] { "vi" }, await Languages(new LanguageQueryModel { FullTextSearch = "TIẾNG" }));
         Assert.Equal(new[] { "en", "vi" }, await Languages(new LanguageQueryModel { ListTextSearch = ["en-us", "viet"] }));
-        await AssertCodeMissing(() => Call((ILanguageRepository r) => r.SaveAsync(new Language { Name = "No code" })));
+        await AssertRefused("CodeMissing", () => Call((ILanguageRepository r) => r.SaveAsync(new Language { Name = "No code" })));
 
         await Call((ILanguageRepository r) => r.DeleteAsync("en"));
         Assert.Null(await Call((ILanguageRepository r) => r.GetAsync("en")));
@@ -64,7 +61,7 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "USD", "VND" }, await Currencies(new CurrencyQueryModel()));
         Assert.Equal(new[] { "VND" }, await Currencies(new CurrencyQueryModel { FullTextSearch = "đồng" }));
         Assert.Equal(new[] { "USD", "VND" }, await Currencies(new CurrencyQueryModel { ListTextSearch = ["dollar", "vnd"] }));
-        await AssertCodeMissing(() => Call((ICurrencyRepository r) => r.SaveAsync(new Currency { Name = "No code" })));
+        await AssertRefused("CodeMissing", () => Call((ICurrencyRepository r) => r.SaveAsync(new Currency { Name = "No code" })));
 
         await Call((ICurrencyRepository r) => r.DeleteAsync("USD"));
         Assert.Null(await Call((ICurrencyRepository r) => r.FindAsync("USD")));
@@ -109,7 +106,7 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "VCBANK" }, await Banks(new BankQueryModel { CountryCode = "VN" }));
         Assert.Equal(new[] { "DBS" }, await Banks(new BankQueryModel { FullTextSearch = "singapore" }));
         Assert.Equal(new[] { "DBS", "VCBANK" }, await Banks(new BankQueryModel { ListTextSearch = ["dbs", "vietcom"] }));
-        await AssertCodeMissing(() => Call((IBankRepository r) => r.SaveAsync("VCB", new Bank { Name = "No code" }, Actor)));
+        await AssertRefused("CodeMissing", () => Call((IBankRepository r) => r.SaveAsync("VCB", new Bank { Name = "No code" }, Actor)));
 
         await Call((IBankRepository r) => r.DeleteAsync("DBS", Actor));
         Assert.Null(await Call((IBankRepository r) => r.GetAsync("DBS")));
@@ -133,7 +130,7 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "TOYOTA", "VINFAST" }, await CarBrands(new CarBrandQueryModel()));
         Assert.Equal(new[] { "TOYOTA" }, await CarBrands(new CarBrandQueryModel { FullTextSearch = "corolla" }));
         Assert.Equal(new[] { "TOYOTA", "VINFAST" }, await CarBrands(new CarBrandQueryModel { ListTextSearch = ["vios", "vf 8"] }));
-        await AssertCodeMissing(() => Call((ICarBrandRepository r) => r.SaveAsync(new CarBrand { Name = "No code" }, Actor)));
+        await AssertRefused("CodeMissing", () => Call((ICarBrandRepository r) => r.SaveAsync(new CarBrand { Name = "No code" }, Actor)));
 
         await Call((ICarBrandRepository r) => r.DeleteAsync(toyota.Id, Actor));
         Assert.Null(await Call((ICarBrandRepository r) => r.FindAsync(toyota.Id)));
@@ -153,7 +150,7 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "SE Asia Standard Time", "Tokyo Standard Time" }, await Timezones(new TimezoneQueryModel()));
         Assert.Equal(new[] { "SE Asia Standard Time" }, await Timezones(new TimezoneQueryModel { FullTextSearch = "indochina" }));
         Assert.Equal(new[] { "SE Asia Standard Time", "Tokyo Standard Time" }, await Timezones(new TimezoneQueryModel { ListTextSearch = ["hanoi", "tokyo"] }));
-        await AssertCodeMissing(() => Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Name = "No code" }, Actor)));
+        await AssertRefused("CodeMissing", () => Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Name = "No code" }, Actor)));
 
         await Call((ITimezoneRepository r) => r.DeleteAsync("Tokyo Standard Time", Actor));
         Assert.Null(await Call((ITimezoneRepository r) => r.FindAsync("Tokyo Standard Time")));
