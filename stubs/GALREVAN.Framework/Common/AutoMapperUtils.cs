@@ -1,4 +1,4 @@
-// Stand-in for the maker's GALREVAN.Framework: AutoMapper mappers the repositories ask for.
+// Stand-in for the maker's GALREVAN.Framework: AutoMapper mappers the repositories ask for, built once per type pair.
 using AutoMapper;
 
 namespace GALREVAN.Framework.Common;
@@ -7,17 +7,26 @@ public static class AutoMapperUtils
 {
     public static IMapper GetIgnoreNullMapper<TSource, TDestination>()
     {
-        return new MapperConfiguration(x => x.CreateMap<TSource, TDestination>()
-            .ForAllMembers(o => o.Condition((source, destination, member) => member != null))).CreateMapper();
+        return IgnoreNullMapper<TSource, TDestination>.Instance;
     }
 
     public static Pagination<TDestination> AutoMap<TSource, TDestination>(this Pagination<TSource> pagination)
     {
-        var mapper = new MapperConfiguration(x => x.CreateMap<TSource, TDestination>()).CreateMapper();
         return new Pagination<TDestination>
         {
-            Content = mapper.Map<List<TDestination>>(pagination.Content),
+            Content = Mapper<TSource, TDestination>.Instance.Map<List<TDestination>>(pagination.Content),
             TotalRecords = pagination.TotalRecords
         };
+    }
+
+    private static class IgnoreNullMapper<TSource, TDestination>
+    {
+        public static readonly IMapper Instance = new MapperConfiguration(x => x.CreateMap<TSource, TDestination>()
+            .ForAllMembers(o => o.Condition((source, destination, member) => member != null))).CreateMapper();
+    }
+
+    private static class Mapper<TSource, TDestination>
+    {
+        public static readonly IMapper Instance = new MapperConfiguration(x => x.CreateMap<TSource, TDestination>()).CreateMapper();
     }
 }
