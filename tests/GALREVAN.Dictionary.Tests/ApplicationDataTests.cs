@@ -44,6 +44,7 @@ public class ApplicationDataTests
 
         await Call((ICustomsBranchRepository r) => r.DeleteAsync([noiBai.Id, closed.Id]));
         Assert.Equal(new[] { "01" }, await Branches(new CustomsBranchQueryModel()));
+        Assert.Null(await Call((ICustomsBranchRepository r) => r.GetByIdAsync(noiBai.Id)));
     }
 
     [Fact]
@@ -63,6 +64,7 @@ public class ApplicationDataTests
 
         await Call((IEthnicRepository r) => r.DeleteAsync([tay.Id, kinh.Id]));
         Assert.Empty((await Call((IEthnicRepository r) => r.GetAllActiveAsync())).Content);
+        Assert.Null(await Call((IEthnicRepository r) => r.GetAsync(tay.Id)));
     }
 
     [Fact]
@@ -78,6 +80,7 @@ public class ApplicationDataTests
 
         await Call((IGenderRepository r) => r.DeleteAsync([male.Id, other.Id]));
         Assert.Equal(new[] { female.Id }, (await Call((IGenderRepository r) => r.GetAllActiveAsync())).Content.Select(x => x.Id));
+        Assert.Null(await Call((IGenderRepository r) => r.FindAsync(other.Id)));
     }
 
     [Fact]

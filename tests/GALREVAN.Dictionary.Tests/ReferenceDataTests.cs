@@ -113,6 +113,9 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "VCBANK" }, await Banks(new BankQueryModel()));
         await Call((IBankRepository r) => r.SaveAsync("DBS", new Bank { Code = "DBS", Name = "DBS Bank Ltd" }, Actor));
         Assert.Equal("DBS Bank Ltd", (await Call((IBankRepository r) => r.GetAsync("DBS"))).Name);
+        await Call((IBankRepository r) => r.DeleteAsync("DBS", Actor));
+        Assert.Null(await Call((IBankRepository r) => r.GetAsync("DBS")));
+        Assert.Empty(await Banks(new BankQueryModel { FullTextSearch = "dbs" }));
     }
 
     [Fact]
@@ -131,6 +134,8 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "TOYOTA" }, await CarBrands(new CarBrandQueryModel { FullTextSearch = "corolla" }));
         Assert.Equal(new[] { "TOYOTA", "VINFAST" }, await CarBrands(new CarBrandQueryModel { ListTextSearch = ["vios", "vf 8"] }));
         await AssertRefused("CodeMissing", () => Call((ICarBrandRepository r) => r.SaveAsync(new CarBrand { Name = "No code" }, Actor)));
+        await Call((ICarBrandRepository r) => r.SaveAsync(new CarBrand { Code = "TOYOTA", Name = "Toyota Motor" }, Actor));
+        Assert.Equal("Toyota Motor", (await Call((ICarBrandRepository r) => r.FindAsync(toyota.Id))).Name);
 
         await Call((ICarBrandRepository r) => r.DeleteAsync(toyota.Id, Actor));
         Assert.Null(await Call((ICarBrandRepository r) => r.FindAsync(toyota.Id)));
@@ -155,5 +160,11 @@ public class ReferenceDataTests
         await Call((ITimezoneRepository r) => r.DeleteAsync("Tokyo Standard Time", Actor));
         Assert.Null(await Call((ITimezoneRepository r) => r.FindAsync("Tokyo Standard Time")));
         Assert.Equal(new[] { "SE Asia Standard Time" }, await Timezones(new TimezoneQueryModel()));
+        await Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Code = "Tokyo Standard Time", Name = "Osaka, Sapporo, Tokyo", Offset = 9 }, Actor));
+        await Call((ITimezoneRepository r) => r.DeleteAsync("Tokyo Standard Time", Actor));
+        Assert.Null(await Call((ITimezoneRepository r) => r.FindAsync("Tokyo Standard Time")));
+        await Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Id = bangkok.Id, Code = "ICT", Name = "Indochina Time", Offset = 7 }, Actor));
+        Assert.Null(await Call((ITimezoneRepository r) => r.FindAsync("SE Asia Standard Time")));
+        Assert.Equal(new[] { "ICT" }, await Timezones(new TimezoneQueryModel()));
     }
 }

@@ -127,7 +127,7 @@ public class PostgresCarBrandRepository : ICarBrandRepository
 
         await _dataContext.SaveChangesAsync();
 
-        InvalidCache(carBrand.Id);
+        InvalidCache(exist?.Id ?? carBrand.Id);
 
         return carBrand;
     }

@@ -108,6 +108,7 @@ public class PostgresEthnicRepository : IEthnicRepository
             if (m != null)
             {
                 _dataContext.Ethnics.Remove(m);
+                InvalidCache(id.ToString());
             }
         }
 

@@ -76,6 +76,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
                 if (gender != null)
                 {
                     _dataContext.Genders.Remove(gender);
+                    InvalidCache(id.ToString());
                 }
             }
             await _dataContext.SaveChangesAsync();

@@ -148,7 +148,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
         public async Task<Bank> DeleteAsync(string code, Guid actorId)
         {
-            var updatedbank = await _dataContext.Banks.FirstOrDefaultAsync(x => x.Code == code);
+            var updatedbank = await _dataContext.Banks.FirstOrDefaultAsync(x => x.Code == code && x.IsDeleted == false);
 
             updatedbank.IsDeleted = true;
             updatedbank.LastModifiedByUserId = actorId;

@@ -94,6 +94,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             }
             else
             {
+                InvalidCache(updatedTimezone.Code);
                 updatedTimezone.Code = timezone.Code;
                 updatedTimezone.Name = timezone.Name;
                 updatedTimezone.Description = timezone.Description;
@@ -116,7 +117,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
         public async Task<Timezone> DeleteAsync(string code, Guid actorId)
         {
-            var updatedTimezone = await _dataContext.Timezones.FirstOrDefaultAsync(x => x.Code == code);
+            var updatedTimezone = await _dataContext.Timezones.FirstOrDefaultAsync(x => x.Code == code && x.IsDeleted == false);
             updatedTimezone.IsDeleted = true;
             updatedTimezone.LastModifiedByUserId = actorId;
             updatedTimezone.LastModifiedOnDate = DateTime.Now;

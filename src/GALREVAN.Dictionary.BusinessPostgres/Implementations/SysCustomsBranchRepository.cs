@@ -137,6 +137,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
                 if (model != null)
                 {
                     _dataContext.CustomsBranchs.Remove(model);
+                    InvalidCache(id.ToString());
                 }
             }
 
