@@ -95,6 +95,9 @@ public class ApplicationDataTests
 
         var found = await Call((IFaQsRepository r) => r.FindAsync(Application, payment.Id));
         Assert.Equal(("By card or transfer.", Actor), (found.Answer, found.LastModifiedByUserId));
+        Assert.Null(await Call((IFaQsRepository r) => r.FindAsync(Guid.NewGuid(), payment.Id)));
+        Assert.Null(await Call((IFaQsRepository r) => r.FindAsync(Application, "billing", payment.Id)));
+        await AssertRefused("QuestionAnswerNotFound", () => Call((IFaQsRepository r) => r.DeleteAsync(Guid.NewGuid(), "general", payment.Id)));
         Assert.Equal(new[] { "How do I pay?", "Tạo tài khoản?", "Invoices?" }, await Faqs(new FaqQueryModel()));
         Assert.Equal(new[] { "How do I pay?" }, await Faqs(new FaqQueryModel { Labels = ["payment"] }));
         Assert.Equal(new[] { "Invoices?" }, await Faqs(new FaqQueryModel { Type = "billing", LanguageCode = "EN" }));
@@ -119,6 +122,7 @@ public class ApplicationDataTests
         await Call((ISysParamCategoryRepository r) => r.SaveAsync(Application, new SysParamCategory { Id = mail.Id, Key = "mail", Value = "E-mail", IsActive = true, Order = 1 }, Actor));
 
         Assert.Equal("E-mail", (await Call((ISysParamCategoryRepository r) => r.FindAsync(Application, mail.Id))).Value);
+        Assert.Null(await Call((ISysParamCategoryRepository r) => r.FindAsync(Guid.NewGuid(), mail.Id)));
         Assert.Equal(sms.Id, (await Call((ISysParamCategoryRepository r) => r.FindAsync(Application, "sms"))).Id);
         Assert.Equal(new[] { "mail", "sms" }, await Categories(new SysParamCategoryQueryModel()));
         Assert.Equal(new[] { "mail" }, await Categories(new SysParamCategoryQueryModel { IsActive = true, FullTextSearch = "e-mail" }));
@@ -133,5 +137,6 @@ public class ApplicationDataTests
         await Call((ISysParamCategoryRepository r) => r.DeleteManyAsync(Application, [mail.Id], Actor));
         Assert.Empty(await Categories(new SysParamCategoryQueryModel()));
         await AssertRefused("IdMissing", () => Call((ISysParamCategoryRepository r) => r.DeleteManyAsync(Application, [Guid.NewGuid()], Actor)));
+        await AssertRefused("IdMissing", () => Call((ISysParamCategoryRepository r) => r.DeleteAsync(Application, Guid.NewGuid(), Actor)));
     }
 }

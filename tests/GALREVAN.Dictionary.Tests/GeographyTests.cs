@@ -47,6 +47,7 @@ public class GeographyTests
 
         await Call((ICountryRepository r) => r.DeleteAsync("VN"));
         Assert.Null(await Call((ICountryRepository r) => r.FindAsync("VN")));
+        Assert.Null(await Call((ICountryRepository r) => r.DeleteAsync("VN")));
     }
 
     [Fact]
@@ -72,6 +73,7 @@ public class GeographyTests
 
         await Call((IProvinceRepository r) => r.DeleteAsync(hanoi.Id));
         Assert.Null(await Call((IProvinceRepository r) => r.FindAsync(hanoi.Id)));
+        Assert.Null(await Call((IProvinceRepository r) => r.DeleteAsync(hanoi.Id)));
     }
 
     [Fact]
@@ -95,6 +97,7 @@ public class GeographyTests
 
         await Call((IDistrictRepository r) => r.DeleteAsync(baDinh.Id));
         Assert.Null(await Call((IDistrictRepository r) => r.FindAsync(baDinh.Id)));
+        Assert.Null(await Call((IDistrictRepository r) => r.DeleteAsync(baDinh.Id)));
     }
 
     [Fact]
@@ -119,6 +122,7 @@ public class GeographyTests
 
         await Call((IWardRepository r) => r.DeleteAsync(phucXa.Id));
         Assert.Null(await Call((IWardRepository r) => r.FindAsync(phucXa.Id)));
+        Assert.Null(await Call((IWardRepository r) => r.DeleteAsync(phucXa.Id)));
     }
 
     [Fact]

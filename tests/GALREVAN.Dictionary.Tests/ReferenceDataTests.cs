@@ -47,6 +47,7 @@ public class ReferenceDataTests
 
         await Call((ILanguageRepository r) => r.DeleteAsync("en"));
         Assert.Null(await Call((ILanguageRepository r) => r.GetAsync("en")));
+        Assert.Null(await Call((ILanguageRepository r) => r.DeleteAsync("en")));
     }
 
     [Fact]
@@ -65,6 +66,7 @@ public class ReferenceDataTests
 
         await Call((ICurrencyRepository r) => r.DeleteAsync("USD"));
         Assert.Null(await Call((ICurrencyRepository r) => r.FindAsync("USD")));
+        Assert.Null(await Call((ICurrencyRepository r) => r.DeleteAsync("USD")));
     }
 
     [Fact]
@@ -89,6 +91,7 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "EUR/VND=29000" }, await Rates(new CurrencyQueryModel { BaseCode = "EUR" }));
         await Call((ICurrencyRateRepository r) => r.DeleteAsync(undated.Id));
         Assert.Empty(await Rates(new CurrencyQueryModel { BaseCode = "EUR" }));
+        Assert.Null(await Call((ICurrencyRateRepository r) => r.DeleteAsync(undated.Id)));
     }
 
     [Fact]
@@ -116,6 +119,7 @@ public class ReferenceDataTests
         await Call((IBankRepository r) => r.DeleteAsync("DBS", Actor));
         Assert.Null(await Call((IBankRepository r) => r.GetAsync("DBS")));
         Assert.Empty(await Banks(new BankQueryModel { FullTextSearch = "dbs" }));
+        Assert.Null(await Call((IBankRepository r) => r.DeleteAsync("DBS", Actor)));
     }
 
     [Fact]
@@ -139,6 +143,7 @@ public class ReferenceDataTests
 
         await Call((ICarBrandRepository r) => r.DeleteAsync(toyota.Id, Actor));
         Assert.Null(await Call((ICarBrandRepository r) => r.FindAsync(toyota.Id)));
+        Assert.Null(await Call((ICarBrandRepository r) => r.DeleteAsync(toyota.Id, Actor)));
     }
 
     [Fact]
@@ -163,6 +168,7 @@ public class ReferenceDataTests
         await Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Code = "Tokyo Standard Time", Name = "Osaka, Sapporo, Tokyo", Offset = 9 }, Actor));
         await Call((ITimezoneRepository r) => r.DeleteAsync("Tokyo Standard Time", Actor));
         Assert.Null(await Call((ITimezoneRepository r) => r.FindAsync("Tokyo Standard Time")));
+        Assert.Null(await Call((ITimezoneRepository r) => r.DeleteAsync("Tokyo Standard Time", Actor)));
         await Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Id = bangkok.Id, Code = "ICT", Name = "Indochina Time", Offset = 7 }, Actor));
         Assert.Null(await Call((ITimezoneRepository r) => r.FindAsync("SE Asia Standard Time")));
         Assert.Equal(new[] { "ICT" }, await Timezones(new TimezoneQueryModel()));

@@ -135,6 +135,7 @@ public class PostgresCarBrandRepository : ICarBrandRepository
     public async Task<CarBrand> DeleteAsync(Guid id, Guid actorId)
     {
         var deletedCarBrand = await _dataContext.CarBrands.FirstOrDefaultAsync(x => x.Id == id);
+        if (deletedCarBrand == null) return null;
         _dataContext.CarBrands.Remove(deletedCarBrand);
 
         await _dataContext.SaveChangesAsync();

@@ -237,6 +237,7 @@ public class PostgresCountryRepository : ICountryRepository
     public async Task<Entities.Country> DeleteAsync(string countryCode)
     {
         var country = await _dataContext.Countries.FirstOrDefaultAsync(x => x.CountryCode == countryCode);
+        if (country == null) return null;
         _dataContext.Countries.Remove(country);
 
         await _dataContext.SaveChangesAsync();

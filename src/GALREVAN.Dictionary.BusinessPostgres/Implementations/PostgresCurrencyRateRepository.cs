@@ -28,6 +28,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<CurrencyRate> DeleteAsync(Guid id)
         {
             var rate = await _dataContext.CurrencyRates.FirstOrDefaultAsync(x => x.Id == id);
+            if (rate == null) return null;
             _dataContext.CurrencyRates.Remove(rate);
             await _dataContext.SaveChangesAsync();
             return rate;

@@ -128,6 +128,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<Currency> DeleteAsync(string code)
         {
             var currency = await _dataContext.Currencies.FirstOrDefaultAsync(x => x.Code == code);
+            if (currency == null) return null;
             _dataContext.Currencies.Remove(currency);
             await _dataContext.SaveChangesAsync();
             InvalidCache(currency.Code);

@@ -156,6 +156,7 @@ public class PostgresDistrictRepository : IDistrictRepository
     public async Task<District> DeleteAsync(int id)
     {
         var district = await _dataContext.Districts.FirstOrDefaultAsync(x => x.Id == id);
+        if (district == null) return null;
         _dataContext.Districts.Remove(district);
 
         await _dataContext.SaveChangesAsync();

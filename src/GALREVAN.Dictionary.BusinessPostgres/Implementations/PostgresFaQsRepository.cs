@@ -124,10 +124,10 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
             var result = await _cacheService.GetOrCreate(key, async () =>
             {
-                return await _dataContext.FAQs.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id && x.IsDeleted == false);
+                return await _dataContext.FAQs.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id && x.IsDeleted == false);
             });
 
-            return result;
+            return result?.ApplicationId == applicationId ? result : null;
         }
 
         public async Task<QuestionAnswer> FindAsync(Guid applicationId, string type, Guid id)
@@ -136,10 +136,10 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
             var result = await _cacheService.GetOrCreate(key, async () =>
             {
-                return await _dataContext.FAQs.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Type == type && x.Id == id && x.IsDeleted == false);
+                return await _dataContext.FAQs.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id && x.IsDeleted == false);
             });
 
-            return result;
+            return result?.ApplicationId == applicationId && result.Type == type ? result : null;
         }
 
         public async Task<QuestionAnswer> SaveAsync(Guid applicationId, string type, QuestionAnswer questionAnswer, Guid actorId)

@@ -110,6 +110,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<Language> DeleteAsync(string code)
         {
             var Language = await _dataContext.Languages.FirstOrDefaultAsync(x => x.Code == code);
+            if (Language == null) return null;
             _dataContext.Languages.Remove(Language);
             await _dataContext.SaveChangesAsync();
             InvalidCache(Language.Code);

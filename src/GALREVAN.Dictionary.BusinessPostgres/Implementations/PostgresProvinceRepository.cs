@@ -201,6 +201,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<Province> DeleteAsync(int id)
         {
             var province = await _dataContext.Provinces.FirstOrDefaultAsync(x => x.Id == id);
+            if (province == null) return null;
             _dataContext.Provinces.Remove(province);
             await _dataContext.SaveChangesAsync();
             InvalidCache(province.Id);

@@ -149,6 +149,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<Bank> DeleteAsync(string code, Guid actorId)
         {
             var updatedbank = await _dataContext.Banks.FirstOrDefaultAsync(x => x.Code == code && x.IsDeleted == false);
+            if (updatedbank == null) return null;
 
             updatedbank.IsDeleted = true;
             updatedbank.LastModifiedByUserId = actorId;

@@ -118,6 +118,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<Timezone> DeleteAsync(string code, Guid actorId)
         {
             var updatedTimezone = await _dataContext.Timezones.FirstOrDefaultAsync(x => x.Code == code && x.IsDeleted == false);
+            if (updatedTimezone == null) return null;
             updatedTimezone.IsDeleted = true;
             updatedTimezone.LastModifiedByUserId = actorId;
             updatedTimezone.LastModifiedOnDate = DateTime.Now;

@@ -139,6 +139,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<Ward> DeleteAsync(int id)
         {
             var ward = await _dataContext.Wards.FirstOrDefaultAsync(x => x.Id == id);
+            if (ward == null) return null;
             _dataContext.Wards.Remove(ward);
             await _dataContext.SaveChangesAsync();
             InvalidCache(ward.Id);

@@ -95,8 +95,9 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations.SystemParameters
         public async Task<SysParamCategory> FindAsync(Guid applicationId, Guid id)
         {
             var cacheKey = BuildCacheKey(id.ToString());
-            return await _cacheService.GetOrCreate(cacheKey,
-                async () => await _dataContext.SysParamCategories.AsNoTracking().Where(x => x.ApplicationId == applicationId && x.Id == id).FirstOrDefaultAsync());
+            var category = await _cacheService.GetOrCreate(cacheKey,
+                async () => await _dataContext.SysParamCategories.AsNoTracking().Where(x => x.Id == id).FirstOrDefaultAsync());
+            return category?.ApplicationId == applicationId ? category : null;
         }
 
         public async Task<SysParamCategory> FindAsync(Guid applicationId, string key)
@@ -157,6 +158,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations.SystemParameters
         public async Task<SysParamCategory> DeleteAsync(Guid applicationId, Guid id, Guid actorId)
         {
             var exist = await FindAsync(applicationId, id);
+            if (exist == null) throw new ArgumentException("IdMissing");
 
             exist.IsDeleted = true;
             _dataContext.SysParamCategories.Update(exist);
@@ -181,6 +183,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations.SystemParameters
                 deletedParams.Add(exist);
             }
             await _dataContext.SaveChangesAsync();
+            deletedParams.ForEach(x => InvalidCache(x.Id.ToString()));
             return deletedParams;
         }
 
