@@ -62,7 +62,7 @@ public static class DictionaryServiceCollectionExtensions
     public static IServiceCollection RegisterFaQPostgresDbServiceComponents(this IServiceCollection services, IConfiguration configuration)
     {
         services.RegisterDictionaryPostgresDbComponents(configuration);
-        services.AddScoped<IFaQsRepository, PostgresFaQsesRepository>();
+        services.AddScoped<IFaQsRepository, PostgresFaQsRepository>();
         return services;
     }
 

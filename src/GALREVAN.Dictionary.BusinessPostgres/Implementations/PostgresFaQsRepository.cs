@@ -16,14 +16,14 @@ using System.Linq.Expressions;
 
 namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 {
-    public class PostgresFaQsesRepository : IFaQsRepository
+    public class PostgresFaQsRepository : IFaQsRepository
     {
         private const string CachePrefix = "FAQ-";
 
         private readonly DictionaryPostgresDbContext _dataContext;
         private readonly ICacheService _cacheService;
 
-        public PostgresFaQsesRepository(DictionaryPostgresDbContext dataContext, ICacheService cacheService)
+        public PostgresFaQsRepository(DictionaryPostgresDbContext dataContext, ICacheService cacheService)
         {
             _dataContext = dataContext;
             _cacheService = cacheService;
