@@ -147,8 +147,8 @@ public class PostgresCarBrandRepository : ICarBrandRepository
 
     private void InvalidCache(Guid id)
     {
-        var cachekey = BuildCacheKey(id);
-        _cacheService.Remove(cachekey);
+        var cacheKey = BuildCacheKey(id);
+        _cacheService.Remove(cacheKey);
     }
 
     private string BuildCacheKey(Guid id)

@@ -249,8 +249,8 @@ public class PostgresCountryRepository : ICountryRepository
 
     private void InvalidCache(string countryCode)
     {
-        var cachekey = BuildCacheKey(countryCode);
-        _cacheService.Remove(cachekey);
+        var cacheKey = BuildCacheKey(countryCode);
+        _cacheService.Remove(cacheKey);
     }
 
     private string BuildCacheKey(string countryCode)

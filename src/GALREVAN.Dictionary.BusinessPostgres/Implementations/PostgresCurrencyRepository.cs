@@ -66,13 +66,13 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             return await data.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sorting);
         }
 
-        public async Task<Currency> FindAsync(string Code)
+        public async Task<Currency> FindAsync(string code)
         {
-            var key = BuildCacheKey(Code);
+            var key = BuildCacheKey(code);
 
             return await _cacheService.GetOrCreate(key,
                 async () =>
-                    await _dataContext.Currencies.AsNoTracking().FirstOrDefaultAsync(x => x.Code == Code));
+                    await _dataContext.Currencies.AsNoTracking().FirstOrDefaultAsync(x => x.Code == code));
         }
 
         public async Task<Currency> SaveAsync(Currency currency)

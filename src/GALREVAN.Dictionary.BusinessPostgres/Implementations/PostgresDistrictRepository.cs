@@ -26,22 +26,22 @@ public class PostgresDistrictRepository : IDistrictRepository
     public async Task<Pagination<District>> GetAllAsync(DistrictQueryModel queryModel)
     {
         string nameQuery = queryModel.Name.RemoveVietnameseSign();
-        IQueryable<District> queryability = _dataContext.Districts
+        IQueryable<District> query = _dataContext.Districts
             .Where(x => string.IsNullOrWhiteSpace(nameQuery) || x.NormalizedName.Contains(nameQuery));
 
         if (!string.IsNullOrWhiteSpace(queryModel.CountryCode))
         {
-            queryability = queryability.Where(x => x.CountryCode == queryModel.CountryCode);
+            query = query.Where(x => x.CountryCode == queryModel.CountryCode);
         }
 
         if (queryModel.ProvinceId.HasValue)
         {
-            queryability = queryability.Where(x => x.ProvinceId == queryModel.ProvinceId);
+            query = query.Where(x => x.ProvinceId == queryModel.ProvinceId);
         }
 
         if (queryModel.FullTextSearch != null && !string.IsNullOrEmpty(queryModel.FullTextSearch))
         {
-            queryability = queryability.Where(sp => sp.NormalizedName.ToLower().Contains(queryModel.FullTextSearch.ToLower()) ||
+            query = query.Where(sp => sp.NormalizedName.ToLower().Contains(queryModel.FullTextSearch.ToLower()) ||
                                                sp.Name.ToLower().Contains(queryModel.FullTextSearch.ToLower()) ||
                                                sp.MaQuanHuyen.Contains(queryModel.FullTextSearch));
         }
@@ -55,25 +55,25 @@ public class PostgresDistrictRepository : IDistrictRepository
                                             p.NormalizedName.ToLower().Contains(ts.ToLower()) ||
                                             p.MaQuanHuyen.Contains(ts));
             }
-            queryability = queryability.Where(predicate);
+            query = query.Where(predicate);
         }
 
         if (!string.IsNullOrEmpty(queryModel.Cap))
         {
-            queryability = queryability.Where(sp => sp.Cap.ToLower().Contains(queryModel.Cap.ToLower()));
+            query = query.Where(sp => sp.Cap.ToLower().Contains(queryModel.Cap.ToLower()));
         }
 
         string sort = string.Empty;
         if (string.IsNullOrWhiteSpace(queryModel.Sort) || queryModel.Sort.Equals("-LastModifiedOnDate"))
         {
-            queryability = queryability.OrderBy(x => x.CountryCode).ThenBy(x => x.Name);
+            query = query.OrderBy(x => x.CountryCode).ThenBy(x => x.Name);
         }
         else
         {
             sort = queryModel.Sort.FormatSortInput();
         }
 
-        return await queryability.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sort);
+        return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sort);
     }
 
     public async Task<District?> FindAsync(int id)

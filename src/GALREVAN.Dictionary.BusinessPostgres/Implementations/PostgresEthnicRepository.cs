@@ -26,10 +26,10 @@ public class PostgresEthnicRepository : IEthnicRepository
     {
         queryModel.PageSize ??= 20;
         queryModel.CurrentPage ??= 1;
-        var queryability = _dataContext.Ethnics.AsQueryable();
+        var query = _dataContext.Ethnics.AsQueryable();
         if (queryModel.FullTextSearch != null && !string.IsNullOrEmpty(queryModel.FullTextSearch))
         {
-            queryability = queryability.Where(sp => sp.OtherName.ToLower().Contains(queryModel.FullTextSearch.ToLower()) ||
+            query = query.Where(sp => sp.OtherName.ToLower().Contains(queryModel.FullTextSearch.ToLower()) ||
                                                sp.Name.ToLower().Contains(queryModel.FullTextSearch.ToLower()));
         }
 
@@ -41,30 +41,30 @@ public class PostgresEthnicRepository : IEthnicRepository
                 predicate = predicate.Or(x => x.Name.ToLower().Contains(ts.ToLower())
                                                 || x.OtherName.ToLower().Contains(ts.ToLower()));
             }
-            queryability = queryability.Where(predicate);
+            query = query.Where(predicate);
         }
 
         string sort = string.Empty;
         if (string.IsNullOrWhiteSpace(queryModel.Sort) || queryModel.Sort.Equals("+Order"))
         {
-            queryability = queryability.OrderBy(x => x.Order);
+            query = query.OrderBy(x => x.Order);
         }
         else
         {
             sort = queryModel.Sort.FormatSortInput();
         }
 
-        return await queryability.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sort);
+        return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sort);
     }
 
     public async Task<Pagination<Ethnic>> GetAllActiveAsync()
     {
-        int pageSize = 1;
-        int pageNumber = int.MaxValue;
-        var queryability = _dataContext.Ethnics.AsQueryable().OrderBy(o => o.Order);
+        int currentPage = 1;
+        int pageSize = int.MaxValue;
+        var query = _dataContext.Ethnics.AsQueryable().OrderBy(o => o.Order);
         string sort = "";
 
-        return await queryability.GetPagedOrderAsync(pageSize, pageNumber, sort);
+        return await query.GetPagedOrderAsync(currentPage, pageSize, sort);
     }
 
     public async Task<Ethnic?> GetAsync(Guid id)
@@ -104,10 +104,10 @@ public class PostgresEthnicRepository : IEthnicRepository
     {
         foreach (Guid id in deleteIds)
         {
-            Ethnic m = _dataContext.Ethnics.FirstOrDefault(x => x.Id == id)!;
-            if (m != null)
+            Ethnic ethnic = _dataContext.Ethnics.FirstOrDefault(x => x.Id == id);
+            if (ethnic != null)
             {
-                _dataContext.Ethnics.Remove(m);
+                _dataContext.Ethnics.Remove(ethnic);
                 InvalidCache(id.ToString());
             }
         }

@@ -66,12 +66,12 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             return await queryable.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sortingTerm);
         }
 
-        public async Task<Language> GetAsync(string Code)
+        public async Task<Language> GetAsync(string code)
         {
-            var key = BuildCacheKey(Code);
+            var key = BuildCacheKey(code);
             var result = await _cacheService.GetOrCreate(key, async () =>
             {
-                return await _dataContext.Languages.FirstOrDefaultAsync(x => x.Code == Code);
+                return await _dataContext.Languages.FirstOrDefaultAsync(x => x.Code == code);
             });
             return result;
         }
@@ -109,12 +109,12 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         }
         public async Task<Language> DeleteAsync(string code)
         {
-            var Language = await _dataContext.Languages.FirstOrDefaultAsync(x => x.Code == code);
-            if (Language == null) return null;
-            _dataContext.Languages.Remove(Language);
+            var language = await _dataContext.Languages.FirstOrDefaultAsync(x => x.Code == code);
+            if (language == null) return null;
+            _dataContext.Languages.Remove(language);
             await _dataContext.SaveChangesAsync();
-            InvalidCache(Language.Code);
-            return Language;
+            InvalidCache(language.Code);
+            return language;
         }
 
         private void InvalidCache(string code)

@@ -130,23 +130,23 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
         public async Task<Province> SaveAsync(Province province)
         {
-            var currenProvince = await FindAsync(province.Id);
-            if (currenProvince == null)
+            var currentProvince = await FindAsync(province.Id);
+            if (currentProvince == null)
             {
                 await _dataContext.Provinces.AddAsync(province);
             }
             else
             {
-                currenProvince.Name = province.Name;
-                currenProvince.NormalizedName = province.NormalizedName;
-                currenProvince.Code = province.Code;
-                currenProvince.Region = province.Region;
-                currenProvince.CountryCode = province.CountryCode;
-                currenProvince.MaTinhThanhPho = province.MaTinhThanhPho;
-                currenProvince.Cap = province.Cap;
-                currenProvince.Order = province.Order;
+                currentProvince.Name = province.Name;
+                currentProvince.NormalizedName = province.NormalizedName;
+                currentProvince.Code = province.Code;
+                currentProvince.Region = province.Region;
+                currentProvince.CountryCode = province.CountryCode;
+                currentProvince.MaTinhThanhPho = province.MaTinhThanhPho;
+                currentProvince.Cap = province.Cap;
+                currentProvince.Order = province.Order;
 
-                _dataContext.Provinces.Update(currenProvince);
+                _dataContext.Provinces.Update(currentProvince);
             }
 
             await _dataContext.SaveChangesAsync();

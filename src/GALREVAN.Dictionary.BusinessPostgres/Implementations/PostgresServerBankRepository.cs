@@ -148,16 +148,16 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
         public async Task<Bank> DeleteAsync(string code, Guid actorId)
         {
-            var updatedbank = await _dataContext.Banks.FirstOrDefaultAsync(x => x.Code == code && x.IsDeleted == false);
-            if (updatedbank == null) return null;
+            var updatedBank = await _dataContext.Banks.FirstOrDefaultAsync(x => x.Code == code && x.IsDeleted == false);
+            if (updatedBank == null) return null;
 
-            updatedbank.IsDeleted = true;
-            updatedbank.LastModifiedByUserId = actorId;
-            updatedbank.LastModifiedOnDate = DateTime.Now;
-            _dataContext.Banks.Update(updatedbank);
+            updatedBank.IsDeleted = true;
+            updatedBank.LastModifiedByUserId = actorId;
+            updatedBank.LastModifiedOnDate = DateTime.Now;
+            _dataContext.Banks.Update(updatedBank);
             await _dataContext.SaveChangesAsync();
-            InvalidCache(updatedbank.Code);
-            return updatedbank;
+            InvalidCache(updatedBank.Code);
+            return updatedBank;
         }
 
         private void InvalidCache(string code)

@@ -66,10 +66,10 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             return await _dataContext.Timezones.AsNoTracking().FirstOrDefaultAsync(x => x.Id == id && x.IsDeleted == false);
         }
 
-        public async Task<Timezone> FindAsync(string Code)
+        public async Task<Timezone> FindAsync(string code)
         {
-            var cacheKey = BuildCacheKey(Code);
-            return await _cacheService.GetOrCreate(cacheKey, async () => await _dataContext.Timezones.FirstOrDefaultAsync(x => x.Code == Code && x.IsDeleted == false));
+            var cacheKey = BuildCacheKey(code);
+            return await _cacheService.GetOrCreate(cacheKey, async () => await _dataContext.Timezones.FirstOrDefaultAsync(x => x.Code == code && x.IsDeleted == false));
         }
 
         public async Task<Timezone> SaveAsync(Timezone timezone, Guid actorId)
