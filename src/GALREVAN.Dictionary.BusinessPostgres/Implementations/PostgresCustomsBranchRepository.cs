@@ -116,7 +116,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             }
             else
             {
-                old = AutoMapperUtils.GetIgnoreNullMapper<CustomsBranch, CustomsBranch>().Map<CustomsBranch, CustomsBranch>(model, old);
+                old = AutoMapperUtils.GetIgnoreNullMapper<CustomsBranch, CustomsBranch>().Map(model, old);
 
                 _dataContext.CustomsBranchs.Update(old);
             }

@@ -33,9 +33,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
             // Get List
             var query = _dataContext.Genders.AsQueryable().OrderBy(o => o.Order);
-            var result = await query.GetPagedOrderAsync(pageIndex, pageSize, "");
-
-            return result;
+            return await query.GetPagedOrderAsync(pageIndex, pageSize, "");
         }
 
         public async Task<Gender> SaveAsync(Gender gender)
@@ -61,11 +59,10 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<Gender> FindAsync(Guid id)
         {
             var key = BuildCacheKey(id.ToString());
-            var result = await _cacheService.GetOrCreate(key, async () =>
+            return await _cacheService.GetOrCreate(key, async () =>
             {
                 return await _dataContext.Genders.FirstOrDefaultAsync(x => x.Id == id);
             });
-            return result;
         }
 
         public async Task<bool> DeleteAsync(Guid[] deleteIds)

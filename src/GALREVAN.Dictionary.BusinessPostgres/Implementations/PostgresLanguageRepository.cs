@@ -69,11 +69,10 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
         public async Task<Language> GetAsync(string code)
         {
             var key = BuildCacheKey(code);
-            var result = await _cacheService.GetOrCreate(key, async () =>
+            return await _cacheService.GetOrCreate(key, async () =>
             {
                 return await _dataContext.Languages.FirstOrDefaultAsync(x => x.Code == code);
             });
-            return result;
         }
 
         public async Task<Language> SaveAsync(Language language)
