@@ -31,7 +31,7 @@ public class ApplicationDataTests
         var noiBai = await Call((ICustomsBranchRepository r) => r.SaveAsync(new CustomsBranch { Code = "01B1", Name = "Chi cục Nội Bài", Fax = "024 3584 0037", IsActive = true, ParentId = hanoi.Id }));
         var closed = await Call((ICustomsBranchRepository r) => r.SaveAsync(new CustomsBranch { Code = "01X", Name = "Đã đóng", IsActive = false, ParentId = hanoi.Id }));
         await Call((ICustomsBranchRepository r) => r.GetByIdAsync(noiBai.Id));
-        await Call((ICustomsBranchRepository r) => r.SaveAsync(new CustomsBranch { Id = noiBai.Id, Code = "01B2", Email = "noibai@customs.gov.vn", IsActive = true }));
+        Assert.Equal("Chi cục Nội Bài", (await Call((ICustomsBranchRepository r) => r.SaveAsync(new CustomsBranch { Id = noiBai.Id, Code = "01B2", Email = "noibai@customs.gov.vn", IsActive = true }))).Name);
 
         var updated = await Call((ICustomsBranchRepository r) => r.GetByIdAsync(noiBai.Id));
         Assert.Equal(("01B2", "Chi cục Nội Bài", "024 3584 0037", hanoi.Id), (updated.Code, updated.Name, updated.Fax, updated.ParentId));
@@ -52,7 +52,7 @@ public class ApplicationDataTests
     {
         var tay = await Call((IEthnicRepository r) => r.SaveAsync(new Ethnic { Name = "Tày", OtherName = "Thổ", Order = 2 }));
         var kinh = await Call((IEthnicRepository r) => r.SaveAsync(new Ethnic { Name = "Kinh", OtherName = "Việt", Order = 1 }));
-        await Call((IEthnicRepository r) => r.SaveAsync(new Ethnic { Id = tay.Id, Name = "Tày", Order = 3 }));
+        Assert.Equal("Thổ", (await Call((IEthnicRepository r) => r.SaveAsync(new Ethnic { Id = tay.Id, Name = "Tày", Order = 3 }))).OtherName);
 
         var updated = await Call((IEthnicRepository r) => r.GetAsync(tay.Id));
         Assert.Equal(("Thổ", 3), (updated.OtherName, updated.Order));
@@ -91,7 +91,8 @@ public class ApplicationDataTests
         var account = await Call((IFaQsRepository r) => r.SaveAsync(Application, "general", new QuestionAnswer { Question = "Tạo tài khoản?", Answer = "Đăng ký.", LanguageCode = "vi", LabelsObjs = ["Account"], Order = 2 }, Actor));
         await Call((IFaQsRepository r) => r.SaveAsync(Application, "billing", new QuestionAnswer { Question = "Invoices?", Answer = "Monthly.", LanguageCode = "en", Order = 3 }, Actor));
         await Call((IFaQsRepository r) => r.SaveAsync(Guid.NewGuid(), "general", new QuestionAnswer { Question = "Elsewhere?", LabelsObjs = ["Payment"] }, Actor));
-        await Call((IFaQsRepository r) => r.SaveAsync(Application, "general", new QuestionAnswer { Id = payment.Id, Question = "How do I pay?", Answer = "By card or transfer.", LanguageCode = "en", LabelsObjs = ["Payment"], RelatedObjs = [card], IsPublished = true }, Actor));
+        var saved = await Call((IFaQsRepository r) => r.SaveAsync(Application, "general", new QuestionAnswer { Id = payment.Id, Question = "How do I pay?", Answer = "By card or transfer.", LanguageCode = "en", LabelsObjs = ["Payment"], RelatedObjs = [card], IsPublished = true }, Actor));
+        Assert.Equal((Application, Actor), (saved.ApplicationId, saved.CreatedByUserId));
 
         var found = await Call((IFaQsRepository r) => r.FindAsync(Application, payment.Id));
         Assert.Equal(("By card or transfer.", Actor), (found.Answer, found.LastModifiedByUserId));
@@ -119,7 +120,7 @@ public class ApplicationDataTests
     {
         var mail = await Call((ISysParamCategoryRepository r) => r.SaveAsync(Application, new SysParamCategory { Key = "mail", Value = "Mail", IsActive = true, Order = 1 }, Actor));
         var sms = await Call((ISysParamCategoryRepository r) => r.SaveAsync(Application, new SysParamCategory { Key = "sms", Value = "SMS", Order = 2 }, Actor));
-        await Call((ISysParamCategoryRepository r) => r.SaveAsync(Application, new SysParamCategory { Id = mail.Id, Key = "mail", Value = "E-mail", IsActive = true, Order = 1 }, Actor));
+        Assert.Equal(Application, (await Call((ISysParamCategoryRepository r) => r.SaveAsync(Application, new SysParamCategory { Id = mail.Id, Key = "mail", Value = "E-mail", IsActive = true, Order = 1 }, Actor))).ApplicationId);
 
         Assert.Equal("E-mail", (await Call((ISysParamCategoryRepository r) => r.FindAsync(Application, mail.Id))).Value);
         Assert.Null(await Call((ISysParamCategoryRepository r) => r.FindAsync(Guid.NewGuid(), mail.Id)));

@@ -36,7 +36,7 @@ public class ReferenceDataTests
     {
         await Call((ILanguageRepository r) => r.SaveAsync(new Language { Code = "vi", Locale = "vi-VN", Name = "Vietnamese" }));
         await Call((ILanguageRepository r) => r.SaveAsync(new Language { Code = "en", Locale = "en-US", Name = "English", NativeName = "English" }));
-        await Call((ILanguageRepository r) => r.SaveAsync(new Language { Code = "vi", NativeName = "Tiếng Việt" }));
+        Assert.Equal("vi-VN", (await Call((ILanguageRepository r) => r.SaveAsync(new Language { Code = "vi", NativeName = "Tiếng Việt" }))).Locale);
 
         var vietnamese = await Call((ILanguageRepository r) => r.GetAsync("vi"));
         Assert.Equal(("vi-VN", "Vietnamese", "Tiếng Việt"), (vietnamese.Locale, vietnamese.Name, vietnamese.NativeName));
@@ -55,7 +55,7 @@ public class ReferenceDataTests
     {
         await Call((ICurrencyRepository r) => r.SaveAsync(new Currency { Code = "VND", Name = "Dong", NativeName = "Đồng", Symbol = "₫" }));
         await Call((ICurrencyRepository r) => r.SaveAsync(new Currency { Code = "USD", Name = "US Dollar", Symbol = "$", Rounding = 2 }));
-        await Call((ICurrencyRepository r) => r.SaveAsync(new Currency { Code = "VND", Name = "Vietnamese Dong", Format = "#,##0 ₫" }));
+        Assert.Equal("₫", (await Call((ICurrencyRepository r) => r.SaveAsync(new Currency { Code = "VND", Name = "Vietnamese Dong", Format = "#,##0 ₫" }))).Symbol);
 
         var dong = await Call((ICurrencyRepository r) => r.FindAsync("VND"));
         Assert.Equal(("Vietnamese Dong", "Đồng", "₫", "#,##0 ₫"), (dong.Name, dong.NativeName, dong.Symbol, dong.Format));
@@ -97,10 +97,10 @@ public class ReferenceDataTests
     [Fact]
     public async Task Banks_are_saved_renamed_searched_and_soft_deleted_and_a_deleted_code_is_saved_again()
     {
-        await Call((IBankRepository r) => r.SaveAsync("VCB", new Bank { Code = "VCB", Name = "Vietcombank", CountryCode = "VN", SwiftCode = "BFTVVNVX" }, Actor));
+        var vcb = await Call((IBankRepository r) => r.SaveAsync("VCB", new Bank { Code = "VCB", Name = "Vietcombank", CountryCode = "VN", SwiftCode = "BFTVVNVX" }, Actor));
         await Call((IBankRepository r) => r.SaveAsync("DBS", new Bank { Code = "DBS", Name = "DBS Bank", CountryCode = "SG", EnName = "Development Bank of Singapore" }, Actor));
         await Call((IBankRepository r) => r.GetAsync("VCB"));
-        await Call((IBankRepository r) => r.SaveAsync("VCB", new Bank { Code = "VCBANK", Name = "Vietcombank", CountryCode = "VN", Website = "vietcombank.com.vn" }, Actor));
+        Assert.Equal(vcb.Id, (await Call((IBankRepository r) => r.SaveAsync("VCB", new Bank { Code = "VCBANK", Name = "Vietcombank", CountryCode = "VN", Website = "vietcombank.com.vn" }, Actor))).Id);
 
         var renamed = await Call((IBankRepository r) => r.GetAsync("VCBANK"));
         Assert.Equal(("Vietcombank", "vietcombank.com.vn", Actor), (renamed.Name, renamed.Website, renamed.LastModifiedByUserId));
@@ -138,7 +138,7 @@ public class ReferenceDataTests
         Assert.Equal(new[] { "TOYOTA" }, await CarBrands(new CarBrandQueryModel { FullTextSearch = "corolla" }));
         Assert.Equal(new[] { "TOYOTA", "VINFAST" }, await CarBrands(new CarBrandQueryModel { ListTextSearch = ["vios", "vf 8"] }));
         await AssertRefused("CodeMissing", () => Call((ICarBrandRepository r) => r.SaveAsync(new CarBrand { Name = "No code" }, Actor)));
-        await Call((ICarBrandRepository r) => r.SaveAsync(new CarBrand { Code = "TOYOTA", Name = "Toyota Motor" }, Actor));
+        Assert.Equal(toyota.Id, (await Call((ICarBrandRepository r) => r.SaveAsync(new CarBrand { Code = "TOYOTA", Name = "Toyota Motor" }, Actor))).Id);
         Assert.Equal("Toyota Motor", (await Call((ICarBrandRepository r) => r.FindAsync(toyota.Id))).Name);
 
         await Call((ICarBrandRepository r) => r.DeleteAsync(toyota.Id, Actor));
@@ -151,7 +151,7 @@ public class ReferenceDataTests
     {
         var bangkok = await Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Code = "SE Asia Standard Time", Name = "Bangkok, Hanoi, Jakarta", Offset = 7, UTC = "UTC+07:00" }, Actor));
         await Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Code = "Tokyo Standard Time", Name = "Osaka, Sapporo, Tokyo", Offset = 9, UTC = "UTC+09:00", Order = 1 }, Actor));
-        await Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Code = "SE Asia Standard Time", Name = "Bangkok, Hanoi, Jakarta", Description = "Indochina Time", Offset = 7, UTC = "UTC+07:00" }, Actor));
+        Assert.Equal(bangkok.Id, (await Call((ITimezoneRepository r) => r.SaveAsync(new Timezone { Code = "SE Asia Standard Time", Name = "Bangkok, Hanoi, Jakarta", Description = "Indochina Time", Offset = 7, UTC = "UTC+07:00" }, Actor))).Id);
 
         var found = await Call((ITimezoneRepository r) => r.FindAsync(bangkok.Id));
         Assert.Equal(("Indochina Time", 7d, Actor), (found.Description, found.Offset, found.LastModifiedByUserId));

@@ -129,7 +129,7 @@ public class PostgresCarBrandRepository : ICarBrandRepository
 
         InvalidCache(exist?.Id ?? carBrand.Id);
 
-        return carBrand;
+        return exist ?? carBrand;
     }
 
     public async Task<CarBrand> DeleteAsync(Guid id, Guid actorId)

@@ -122,7 +122,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
             InvalidCache(currency.Code);
 
-            return currency;
+            return x ?? currency;
         }
 
         public async Task<Currency> DeleteAsync(string code)

@@ -125,7 +125,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
             InvalidCache(model.Id.ToString());
 
-            return model;
+            return old ?? model;
         }
 
         public async Task<bool> DeleteAsync(Guid[] deleteIds)
@@ -137,11 +137,11 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
                 if (model != null)
                 {
                     _dataContext.CustomsBranchs.Remove(model);
-                    InvalidCache(id.ToString());
                 }
             }
 
             await _dataContext.SaveChangesAsync();
+            Array.ForEach(deleteIds, id => InvalidCache(id.ToString()));
 
             return true;
         }

@@ -97,7 +97,7 @@ public class PostgresEthnicRepository : IEthnicRepository
 
         await _dataContext.SaveChangesAsync();
         InvalidCache(model.Id.ToString());
-        return model;
+        return updatedModel ?? model;
     }
 
     public async Task<bool> DeleteAsync(Guid[] deleteIds)
@@ -108,11 +108,11 @@ public class PostgresEthnicRepository : IEthnicRepository
             if (ethnic != null)
             {
                 _dataContext.Ethnics.Remove(ethnic);
-                InvalidCache(id.ToString());
             }
         }
 
         await _dataContext.SaveChangesAsync();
+        Array.ForEach(deleteIds, id => InvalidCache(id.ToString()));
         return true;
     }
 

@@ -183,7 +183,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
             await _dataContext.SaveChangesAsync();
             InvalidCache(questionAnswer.Id);
-            return questionAnswer;
+            return exist ?? questionAnswer;
         }
         public async Task<QuestionAnswer> DeleteAsync(Guid applicationId, string type, Guid id)
         {

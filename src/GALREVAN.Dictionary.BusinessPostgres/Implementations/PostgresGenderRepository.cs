@@ -51,8 +51,8 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
 
                 _dataContext.Genders.Update(exist);
             }
-            InvalidCache(gender.Id.ToString());
             await _dataContext.SaveChangesAsync();
+            InvalidCache(gender.Id.ToString());
             return gender;
         }
 
@@ -73,10 +73,10 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
                 if (gender != null)
                 {
                     _dataContext.Genders.Remove(gender);
-                    InvalidCache(id.ToString());
                 }
             }
             await _dataContext.SaveChangesAsync();
+            Array.ForEach(deleteIds, id => InvalidCache(id.ToString()));
             return true;
         }
         private void InvalidCache(string code)

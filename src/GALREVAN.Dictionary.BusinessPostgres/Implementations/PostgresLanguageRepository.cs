@@ -104,7 +104,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             }
             await _dataContext.SaveChangesAsync();
             InvalidCache(language.Code);
-            return language;
+            return exist ?? language;
         }
         public async Task<Language> DeleteAsync(string code)
         {

@@ -143,7 +143,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             await _dataContext.SaveChangesAsync();
             InvalidCache(bank.Code);
             InvalidCache(code);
-            return bank;
+            return currentBank ?? bank;
         }
 
         public async Task<Bank> DeleteAsync(string code, Guid actorId)

@@ -83,6 +83,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             {
                 updatedTimezone = await FindAsync(timezone.Id);
             }
+            var oldCode = updatedTimezone?.Code;
             if (updatedTimezone == null)
             {
                 timezone.IsDeleted = false;
@@ -94,7 +95,6 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             }
             else
             {
-                InvalidCache(updatedTimezone.Code);
                 updatedTimezone.Code = timezone.Code;
                 updatedTimezone.Name = timezone.Name;
                 updatedTimezone.Description = timezone.Description;
@@ -110,9 +110,10 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations
             }
 
             await _dataContext.SaveChangesAsync();
+            InvalidCache(oldCode);
             InvalidCache(timezone.Code);
 
-            return timezone;
+            return updatedTimezone ?? timezone;
         }
 
         public async Task<Timezone> DeleteAsync(string code, Guid actorId)

@@ -152,7 +152,7 @@ namespace GALREVAN.Dictionary.BusinessPostgres.Implementations.SystemParameters
             await _dataContext.SaveChangesAsync();
             InvalidCache(category.Id.ToString());
 
-            return category;
+            return exist ?? category;
         }
 
         public async Task<SysParamCategory> DeleteAsync(Guid applicationId, Guid id, Guid actorId)
